@@ -146,9 +146,9 @@ namespace QuaneRen.Stubs
             if (frame[frame.Length - 1] != 0x0D || frame[frame.Length - 2] != CheckSum(frame, frame.Length - 2))
                 return Refuse(frame, asked + "неверная посылка", 0x54);
 
+            int code = body.Length >= 6 ? ToInt(body, 2, 4) : 0;
             if (action == 'W' && dir == 'L' && body.Length == 6)
             {
-                int code = ToInt(body, 2, 4);
                 if (code == 0)
                 {
                     plus.Clear();
@@ -160,9 +160,9 @@ namespace QuaneRen.Stubs
             }
             if (action == 'W' && dir == 'L' && body.Length > 6)
             {
-                plus[ToInt(body, 2, 4)] = body;
+                plus[code] = body;
                 return Reply(frame, new byte[0], string.Format("{0}записан артикул {1} «{2}»",
-                    asked, ToInt(body, 2, 4), encoding.GetString(body, 7, Math.Min(85, body.Length - 7)).TrimEnd()));
+                    asked, code, encoding.GetString(body, 7, Math.Min(85, body.Length - 7)).TrimEnd()));
             }
             if (dir == 'K' && (action == 'R' || action == 'W') && body.Length >= 2)
             {
