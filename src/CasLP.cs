@@ -418,7 +418,7 @@ namespace QuaneRen.Devices.Scales.Cas
             //Шаг ввода веса
             data.AddRange(Consts.ConvertIntToByteArray(0, 2));
 
-            data.AddRange(Consts.ConvertIntToByteArray(quantityType == Quantity.QuantityTypes.Wieght ? labelNumberForNoWeigth : labelNumber, 2));
+            data.AddRange(Consts.ConvertIntToByteArray(quantityType == Quantity.QuantityTypes.Wieght ? labelNumber : labelNumberForNoWeigth, 2));
 
             // Тара
             data.AddRange(Consts.ConvertIntToByteArray(0, 2));

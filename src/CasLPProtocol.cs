@@ -84,11 +84,13 @@ namespace QuaneRen.Devices.Scales.Cas
             catch (SocketException e)
             {
                 Log.Write(e, this);
+                Disconnect();
                 throw new DeviceException(string.Format("{0}{1}{2}", CultureStrings.NotConnect, Environment.NewLine, e.Message), e);
             }
             catch (Exception e)
             {
                 Log.Write(e, this);
+                Disconnect();
                 throw new DeviceException(CultureStrings.PortDataCorrupt, e);
             }            
         }
@@ -170,7 +172,8 @@ namespace QuaneRen.Devices.Scales.Cas
                         ttlLen += ttlRead;
                         data.RemoveRange(ttlLen, data.Count - ttlLen); // Только фактически считанное.
                     }
-                    while (netStream.DataAvailable);
+                    while (netStream.DataAvailable || (ttlRead > 0 && // Пока не пришла вся посылка: 13 байт и тело.
+                        (data.Count < 13 || data.Count < 13 + (byte)data[7] + ((byte)data[8] << 8))));
 
                     if (data.Count == 0)
                     {

@@ -53,15 +53,22 @@ namespace QuaneRen.Devices.Scales.Cas.Tests
             Assert.False(device.IsOpened);
         }
 
-        [Fact]
-        public void OpenWhereNothingListensGivesNotConnect()
+        /// <summary>
+        /// Свободный петлевой порт, где никто не слушает.
+        /// </summary>
+        internal static int FreePort()
         {
             TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
             listener.Start();
             int freePort = ((IPEndPoint)listener.LocalEndpoint).Port;
             listener.Stop();
+            return freePort;
+        }
 
-            DeviceException e = Assert.Throws<DeviceException>(() => device.Open(new Port(PortType.TCPIP, freePort, "127.0.0.1")));
+        [Fact]
+        public void OpenWhereNothingListensGivesNotConnect()
+        {
+            DeviceException e = Assert.Throws<DeviceException>(() => device.Open(new Port(PortType.TCPIP, FreePort(), "127.0.0.1")));
 
             Assert.StartsWith(CultureStrings.NotConnect, e.Message);
             Assert.False(device.IsOpened);

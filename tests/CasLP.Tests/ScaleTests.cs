@@ -97,7 +97,7 @@ namespace QuaneRen.Devices.Scales.Cas.Tests
             Assert.Equal(101, Int(weighed, 2, 4));
             Assert.Equal(0x02, weighed[6]);
             Assert.Equal("Яблоки".PadRight(85), Encoding.GetEncoding(1251).GetString(weighed, 7, 85));
-            Assert.Equal(40, Int(weighed, 94, 2));
+            Assert.Equal(30, Int(weighed, 94, 2));
             Assert.Equal(8990, Int(weighed, 113, 4));
             Assert.Equal(120, Int(weighed, 121, 4));
             Assert.Equal(7, Int(weighed, 135, 4));
@@ -107,7 +107,7 @@ namespace QuaneRen.Devices.Scales.Cas.Tests
             byte[] piece = scale.Plus[102];
             Assert.Equal(0x01, piece[6]);
             Assert.Equal("Хлеб".PadRight(85), Encoding.GetEncoding(1251).GetString(piece, 7, 85));
-            Assert.Equal(30, Int(piece, 94, 2));
+            Assert.Equal(40, Int(piece, 94, 2));
             Assert.Equal(147, piece.Length);
         }
 
