@@ -151,7 +151,7 @@ namespace QuaneRen.Devices.Scales.Cas
         /// <param name="commandData">Данные.</param>
         private void ParseCommand(byte[] commandData)
         {
-            if (commandData[commandData.Length - 1] != 0x0D)
+            if (commandData[commandData.Length - 1] != CR)
             {
                 throw new DeviceException(CultureStrings.PacketNotCorrect);
             }

@@ -496,7 +496,7 @@ namespace QuaneRen.Devices.Scales.Cas
                     if (addText.Length > 299)
                         addText = addText.Substring(0, 299);
                     data.AddRange(Consts.ConvertStringToByteArray(addText));
-                    data.Add((byte)0);   
+                    data.Add(0);   
                 }
             }
 
@@ -576,7 +576,7 @@ namespace QuaneRen.Devices.Scales.Cas
                     if(addText.Length > 400)
                         addText = addText.Substring(0, 400);
                     data.AddRange(Consts.ConvertStringToByteArray(addText));   
-                    data.Add((byte)0);
+                    data.Add(0);
                 }
             }
 
